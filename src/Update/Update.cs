@@ -28,7 +28,7 @@ Update.DeleteTemporaryFiles(folder);string temporaryFolder=Path.Combine(folder,P
 if(File.Exists(Path.Combine(folder,"ssupdate.exe.config")))
 {File.Copy(Path.Combine(folder,"ssupdate.exe.config"),Path.Combine(temporaryFolder,"ssupdate.exe.config"));
 }
-File.Copy(Path.Combine(folder,"Ionic.Zip.dll"),Path.Combine(temporaryFolder,"Ionic.Zip.dll"));Process.Start(Path.Combine(temporaryFolder,"ssupdate.exe"),(args.Length==1?args[0]:""));
+File.Copy(Path.Combine(folder,"DotNetZip.dll"),Path.Combine(temporaryFolder,"DotNetZip.dll"));Process.Start(Path.Combine(temporaryFolder,"ssupdate.exe"),(args.Length==1?args[0]:""));
 return;
 }
 {
@@ -56,7 +56,7 @@ public static void DeleteTemporaryFiles(string folder)
 if(File.Exists(Path.Combine(temporaryFolder,"ssupdate.exe.config")))
 {File.Delete(Path.Combine(temporaryFolder,"ssupdate.exe.config"));
 }
-File.Delete(Path.Combine(temporaryFolder,"Ionic.Zip.dll"));Directory.Delete(temporaryFolder);}
+File.Delete(Path.Combine(temporaryFolder,"DotNetZip.dll"));Directory.Delete(temporaryFolder);}
 if(File.Exists(Path.Combine(folder,"update")))
 {File.Delete(Path.Combine(folder,"update"));
 }
