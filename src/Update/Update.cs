@@ -11,7 +11,7 @@ namespace Update
 {
 public static void Main(string[] args)
 {
-string folder=Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase.Substring(8));if(folder.EndsWith("\\bin"))
+string folder=Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);if(folder.EndsWith(Path.DirectorySeparatorChar+"bin"))
 {if(args.Length>=1&&args[0]=="/cleanup")
 {Thread.Sleep(1000);
 Update.DeleteTemporaryFiles(folder);if(args.Length>=2&&args[1]=="/runserver")

@@ -31,7 +31,7 @@ if(__Cancel)return;
 }
 s.Close();__SetProgress(state,100);
 
-string folder=Directory.GetParent(Directory.GetParent(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase.Substring(8))).FullName).FullName;
+string folder=Directory.GetParent(Directory.GetParent(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)).FullName).FullName;
 Ionic.Zip.ZipFile zipFile=Ionic.Zip.ZipFile.Read(new MemoryStream(content,0,length));
 foreach(Ionic.Zip.ZipEntry entry in zipFile.Entries)
 {__SetStatus(state,"Updating "+entry.FileName,"Cancel");if(entry.FileName=="web.config"&&File.Exists(Path.Combine(folder,"web.config"))&&!File.Exists(Path.Combine(folder,"web.config.old")))
