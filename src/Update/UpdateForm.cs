@@ -43,7 +43,8 @@ if(__Cancel)return;
 
 }
 catch(Exception exception)
-{if(MessageBox.Show(exception.Message+(!exception.Message.EndsWith(".")?".":""),"Update Failed",MessageBoxButtons.RetryCancel,MessageBoxIcon.Error,MessageBoxDefaultButton.Button1)==DialogResult.Retry)
+{if(__Cancel)return;
+if(MessageBox.Show(exception.Message+(!exception.Message.EndsWith(".")?".":""),"Update Failed",MessageBoxButtons.RetryCancel,MessageBoxIcon.Error,MessageBoxDefaultButton.Button1)==DialogResult.Retry)
 {continue;
 }
 Application.Exit();
@@ -65,14 +66,13 @@ private void Button_Click(object sender,EventArgs e)
 {__Cancel=true;Application.Exit();
 }
 private void Button_SetText(string text)
-{Button.Text=text;Application.DoEvents();
+{Button.Text=text;
 }
 private void ProgressBar_SetValue(object value)
 {ProgressBar.Value=Math.Min((int)value,ProgressBar.Maximum);
-Application.DoEvents();
 }
 private void StatusLabel_SetText(string text)
-{StatusLabel.Text=text;Application.DoEvents();
+{StatusLabel.Text=text;
 }
 }
 }
