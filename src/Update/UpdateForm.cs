@@ -47,7 +47,7 @@ catch(Exception exception)
 if(MessageBox.Show(exception.Message+(!exception.Message.EndsWith(".")?".":""),"Update Failed",MessageBoxButtons.RetryCancel,MessageBoxIcon.Error,MessageBoxDefaultButton.Button1)==DialogResult.Retry)
 {continue;
 }
-Application.Exit();
+Application.Exit();return;
 }
 break;
 }
