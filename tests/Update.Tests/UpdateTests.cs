@@ -65,7 +65,7 @@ namespace Update.Tests
         static string Window(string title)
         {
             string id = "";
-            Until(() => (id = Xdotool("search --name \"" + title + "\"")) != "");
+            Until(() => (id = Xdotool("search --onlyvisible --name \"" + title + "\"")) != "");
             return id.Split('\n')[0];
         }
 
