@@ -13,9 +13,9 @@ public partial class UpdateForm : Form
 private static volatile bool __Cancel=false;
 private static void __Update(object state)
 {while(true)
-{
+{System.Net.HttpWebResponse s=null;
 try
-{__SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.HttpWebRequest r=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");System.Net.HttpWebResponse s=(System.Net.HttpWebResponse)r.GetResponse();
+{__SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.HttpWebRequest r=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");s=(System.Net.HttpWebResponse)r.GetResponse();
 if(__Cancel)return;
 int progress=5;__SetProgress(state,progress);System.IO.Stream t=s.GetResponseStream();byte[]b=new byte[64*1024];int count=0;
 int length=0;
@@ -48,6 +48,9 @@ if(MessageBox.Show(exception.Message+(!exception.Message.EndsWith(".")?".":""),"
 {continue;
 }
 Application.Exit();return;
+}
+finally
+{if(s!=null)s.Close();
 }
 break;
 }
