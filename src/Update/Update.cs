@@ -48,7 +48,7 @@ if(File.GetLastWriteTimeUtc(file)>sd)
 }
 }
 if(sd.ToString("yyyy.MM.dd").CompareTo(sv)<0)
-{File.Create(Path.Combine(folder,"update"));}
+{File.Create(Path.Combine(folder,"update")).Close();}
 }
 public static void DeleteTemporaryFiles(string folder)
 {foreach(string temporaryFolder in Directory.GetDirectories(folder,"*.tmp"))
