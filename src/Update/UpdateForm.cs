@@ -10,14 +10,14 @@ public partial class UpdateForm : Form
 {public UpdateForm()
 {InitializeComponent();
 }
-private static volatile bool __Cancel=false;
-private static void __Update(object state)
+private static volatile bool Cancelled=false;
+private static void DownloadAndInstall(object state)
 {while(true)
 {System.Net.HttpWebResponse s=null;
 try
-{__SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.HttpWebRequest r=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");s=(System.Net.HttpWebResponse)r.GetResponse();
-if(__Cancel)return;
-int progress=5;__SetProgress(state,progress);System.IO.Stream t=s.GetResponseStream();byte[]b=new byte[64*1024];int count=0;
+{SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.HttpWebRequest r=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");s=(System.Net.HttpWebResponse)r.GetResponse();
+if(Cancelled)return;
+int progress=5;SetProgress(state,progress);System.IO.Stream t=s.GetResponseStream();byte[]b=new byte[64*1024];int count=0;
 int length=0;
 byte[]content=new byte[1024*1024];
 while((count=t.Read(b,0,b.Length))!=0)
@@ -26,24 +26,24 @@ while((count=t.Read(b,0,b.Length))!=0)
 }
 Array.Copy(b,0,content,length-count,count);
 progress=5+(int)((double)length/(4.5*1024*1024)*100);
-__SetProgress(state,progress);
-if(__Cancel)return;
+SetProgress(state,progress);
+if(Cancelled)return;
 }
-s.Close();__SetProgress(state,100);
+s.Close();SetProgress(state,100);
 
 string folder=Directory.GetParent(Directory.GetParent(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)).FullName).FullName;
 Ionic.Zip.ZipFile zipFile=Ionic.Zip.ZipFile.Read(new MemoryStream(content,0,length));
 foreach(Ionic.Zip.ZipEntry entry in zipFile.Entries)
-{__SetStatus(state,"Updating "+entry.FileName,"Cancel");if(entry.FileName=="web.config"&&File.Exists(Path.Combine(folder,"web.config"))&&!File.Exists(Path.Combine(folder,"web.config.old")))
+{SetStatus(state,"Updating "+entry.FileName,"Cancel");if(entry.FileName=="web.config"&&File.Exists(Path.Combine(folder,"web.config"))&&!File.Exists(Path.Combine(folder,"web.config.old")))
 {File.Move(Path.Combine(folder,"web.config"),Path.Combine(folder,"web.config.old"));}entry.Extract(folder,Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
 if(File.Exists(Path.Combine(folder,"web.config"))&&File.Exists(Path.Combine(folder,"web.config.old")))
 {var target=new System.Xml.XmlDocument();target.XmlResolver=null;target.Load(Path.Combine(folder,"web.config"));var source=new System.Xml.XmlDocument();source.XmlResolver=null;source.Load(Path.Combine(folder,"web.config.old"));var targetNode=target.SelectSingleNode("/configuration/appSettings");var sourceNode=source.SelectSingleNode("/configuration/appSettings");targetNode.InnerXml=sourceNode.InnerXml;target.Save(Path.Combine(folder,"web.config"));File.Delete(Path.Combine(folder,"web.config.old"));}
-if(__Cancel)return;
+if(Cancelled)return;
 }
 
 }
 catch(Exception exception)
-{if(__Cancel)return;
+{if(Cancelled)return;
 if(MessageBox.Show(exception.Message+(!exception.Message.EndsWith(".")?".":""),"Update Failed",MessageBoxButtons.RetryCancel,MessageBoxIcon.Error,MessageBoxDefaultButton.Button1)==DialogResult.Retry)
 {continue;
 }
@@ -54,19 +54,19 @@ finally
 }
 break;
 }
-__SetStatus(state,"Update successful.","OK");
+SetStatus(state,"Update successful.","OK");
 }
-private static void __SetProgress(object state,int progress)
+private static void SetProgress(object state,int progress)
 {((UpdateForm)state).Invoke(new SetValue(((UpdateForm)state).ProgressBar_SetValue),progress);
 }
-private static void __SetStatus(object state,string label,string button)
+private static void SetStatus(object state,string label,string button)
 {((UpdateForm)state).Invoke(new SetText(((UpdateForm)state).StatusLabel_SetText),label);((UpdateForm)state).Invoke(new SetText(((UpdateForm)state).Button_SetText),button);
 }
 private void UpdateForm_Load(object sender,EventArgs e)
-{ThreadPool.QueueUserWorkItem(__Update,this);
+{ThreadPool.QueueUserWorkItem(DownloadAndInstall,this);
 }
 private void Button_Click(object sender,EventArgs e)
-{__Cancel=true;Application.Exit();
+{Cancelled=true;Application.Exit();
 }
 private void Button_SetText(string text)
 {Button.Text=text;
