@@ -38,16 +38,16 @@ Process.Start(Path.Combine(Path.GetDirectoryName(folder),"ssupdate.exe"),"/clean
 }
 public static void CheckVersion(string folder)
 {
-System.Net.HttpWebRequest r=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+GetHost()+"/version.sys");System.Net.HttpWebResponse s=(System.Net.HttpWebResponse)r.GetResponse();System.IO.Stream t=s.GetResponseStream();byte[]b=new byte[256];int count=0;
-count=t.Read(b,0,b.Length);
-string sv=System.Text.Encoding.ASCII.GetString(b,0,count).Trim();s.Close();DateTime sd=DateTime.MinValue;foreach(string file in Directory.GetFiles(folder))
+System.Net.HttpWebRequest request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+GetHost()+"/version.sys");System.Net.HttpWebResponse response=(System.Net.HttpWebResponse)request.GetResponse();System.IO.Stream stream=response.GetResponseStream();byte[]buffer=new byte[256];int count=0;
+count=stream.Read(buffer,0,buffer.Length);
+string serverVersion=System.Text.Encoding.ASCII.GetString(buffer,0,count).Trim();response.Close();DateTime newest=DateTime.MinValue;foreach(string file in Directory.GetFiles(folder))
 {if(Path.GetFileNameWithoutExtension(file)=="Custom")continue;
 if(Path.GetExtension(file)==".config")continue;if(file.Contains(".vshost."))continue;
-if(File.GetLastWriteTimeUtc(file)>sd)
-{sd=File.GetLastWriteTimeUtc(file);
+if(File.GetLastWriteTimeUtc(file)>newest)
+{newest=File.GetLastWriteTimeUtc(file);
 }
 }
-if(sd.ToString("yyyy.MM.dd").CompareTo(sv)<0)
+if(newest.ToString("yyyy.MM.dd").CompareTo(serverVersion)<0)
 {File.Create(Path.Combine(folder,"update")).Close();}
 }
 public static void DeleteTemporaryFiles(string folder)

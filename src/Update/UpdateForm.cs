@@ -13,23 +13,23 @@ public partial class UpdateForm : Form
 private static volatile bool Cancelled=false;
 private static void DownloadAndInstall(object state)
 {while(true)
-{System.Net.HttpWebResponse s=null;
+{System.Net.HttpWebResponse response=null;
 try
-{SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.HttpWebRequest r=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");s=(System.Net.HttpWebResponse)r.GetResponse();
+{SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.HttpWebRequest request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");response=(System.Net.HttpWebResponse)request.GetResponse();
 if(Cancelled)return;
-int progress=5;SetProgress(state,progress);System.IO.Stream t=s.GetResponseStream();byte[]b=new byte[64*1024];int count=0;
+int progress=5;SetProgress(state,progress);System.IO.Stream stream=response.GetResponseStream();byte[]buffer=new byte[64*1024];int count=0;
 int length=0;
 byte[]content=new byte[1024*1024];
-while((count=t.Read(b,0,b.Length))!=0)
+while((count=stream.Read(buffer,0,buffer.Length))!=0)
 {length+=count;if(content.Length<length)
 {Array.Resize(ref content,content.Length*2);
 }
-Array.Copy(b,0,content,length-count,count);
+Array.Copy(buffer,0,content,length-count,count);
 progress=5+(int)((double)length/(4.5*1024*1024)*100);
 SetProgress(state,progress);
 if(Cancelled)return;
 }
-s.Close();SetProgress(state,100);
+response.Close();SetProgress(state,100);
 
 string folder=Directory.GetParent(Directory.GetParent(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)).FullName).FullName;
 Ionic.Zip.ZipFile zipFile=Ionic.Zip.ZipFile.Read(new MemoryStream(content,0,length));
@@ -50,7 +50,7 @@ if(MessageBox.Show(exception.Message+(!exception.Message.EndsWith(".")?".":""),"
 Application.Exit();return;
 }
 finally
-{if(s!=null)s.Close();
+{if(response!=null)response.Close();
 }
 break;
 }
