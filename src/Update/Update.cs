@@ -38,7 +38,7 @@ Process.Start(Path.Combine(Path.GetDirectoryName(folder),"ssupdate.exe"),"/clean
 }
 public static void CheckVersion(string folder)
 {
-System.Net.HttpWebRequest request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+GetHost()+"/version.sys");System.Net.HttpWebResponse response=(System.Net.HttpWebResponse)request.GetResponse();System.IO.Stream stream=response.GetResponseStream();byte[]buffer=new byte[256];int count=0;
+System.Net.WebRequest request=System.Net.WebRequest.Create("http://"+GetHost()+"/version.sys");System.Net.WebResponse response=request.GetResponse();System.IO.Stream stream=response.GetResponseStream();byte[]buffer=new byte[256];int count=0;
 count=stream.Read(buffer,0,buffer.Length);
 string serverVersion=System.Text.Encoding.ASCII.GetString(buffer,0,count).Trim();response.Close();DateTime newest=DateTime.MinValue;foreach(string file in Directory.GetFiles(folder))
 {if(Path.GetFileNameWithoutExtension(file)=="Custom")continue;

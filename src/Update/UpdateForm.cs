@@ -13,9 +13,9 @@ public partial class UpdateForm : Form
 private static volatile bool Cancelled=false;
 private static void DownloadAndInstall(object state)
 {while(true)
-{System.Net.HttpWebResponse response=null;
+{System.Net.WebResponse response=null;
 try
-{SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.HttpWebRequest request=(System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");response=(System.Net.HttpWebResponse)request.GetResponse();
+{SetStatus(state,"Downloading from "+global::Update.Update.GetHost()+"...","Cancel");System.Net.WebRequest request=System.Net.WebRequest.Create("http://"+global::Update.Update.GetHost()+"/bralatix.zip");response=request.GetResponse();
 if(Cancelled)return;
 int progress=5;SetProgress(state,progress);System.IO.Stream stream=response.GetResponseStream();byte[]buffer=new byte[64*1024];int count=0;
 int length=0;
@@ -25,7 +25,7 @@ while((count=stream.Read(buffer,0,buffer.Length))!=0)
 {Array.Resize(ref content,content.Length*2);
 }
 Array.Copy(buffer,0,content,length-count,count);
-progress=5+(int)((double)length/(4.5*1024*1024)*100);
+progress=5+(int)(length/(4.5*1024*1024)*100);
 SetProgress(state,progress);
 if(Cancelled)return;
 }
