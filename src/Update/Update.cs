@@ -38,8 +38,8 @@ Process.Start(Path.Combine(Path.GetDirectoryName(folder),"ssupdate.exe"),"/clean
 }
 public static void CheckVersion(string folder)
 {
-System.Net.WebRequest request=System.Net.WebRequest.Create("http://"+GetHost()+"/version.sys");System.Net.WebResponse response=request.GetResponse();System.IO.Stream stream=response.GetResponseStream();byte[]buffer=new byte[256];int count=0;
-count=stream.Read(buffer,0,buffer.Length);
+System.Net.WebRequest request=System.Net.WebRequest.Create("http://"+GetHost()+"/version.sys");System.Net.WebResponse response=request.GetResponse();System.IO.Stream stream=response.GetResponseStream();byte[]buffer=new byte[256];
+int count=stream.Read(buffer,0,buffer.Length);
 string serverVersion=System.Text.Encoding.ASCII.GetString(buffer,0,count).Trim();response.Close();DateTime newest=DateTime.MinValue;foreach(string file in Directory.GetFiles(folder))
 {if(Path.GetFileNameWithoutExtension(file)=="Custom")continue;
 if(Path.GetExtension(file)==".config")continue;if(file.Contains(".vshost."))continue;
